@@ -1,0 +1,11 @@
+using System;
+
+namespace CalvaTro.Exceptions
+{
+    /// <summary>
+    /// Raised when the application framework could not be initialized.
+    /// </summary>
+    public class FailedToInitializeException : Exception
+    {
+    }
+}
