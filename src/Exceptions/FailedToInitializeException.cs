@@ -7,5 +7,9 @@ namespace CalvaTro.Exceptions
     /// </summary>
     public class FailedToInitializeException : Exception
     {
+        public FailedToInitializeException()
+            : base("The application failed to initialize; its log tells why.")
+        {
+        }
     }
 }
