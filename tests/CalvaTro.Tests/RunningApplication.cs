@@ -25,7 +25,7 @@ namespace CalvaTro.Tests
         private static readonly BlockingCollection<Action> uiThreadWork = new BlockingCollection<Action>();
         public FormApplication<TestProduct> Application;
         public Exception Error;
-        private readonly ManualResetEvent shown = new ManualResetEvent(false), ended = new ManualResetEvent(false);
+        private readonly ManualResetEvent ended = new ManualResetEvent(false);
 
         static RunningApplication()
         {
@@ -54,6 +54,7 @@ namespace CalvaTro.Tests
             });
             // Run initialises for 100 ms at least before it shows the main window.
             SpinWait.SpinUntil(() => ended.WaitOne(0) || (Application != null && Application.MainForm != null));
+            ManualResetEvent shown = new ManualResetEvent(false);
             if (Application != null && Application.MainForm != null)
                 Application.MainForm.Shown += (sender, e) => shown.Set();
             WaitHandle.WaitAny(new WaitHandle[] { shown, ended }, 30000);
