@@ -45,7 +45,7 @@ namespace CalvaTro
         /// Loads a library into the process and keeps it loaded, so that it is at hand when it is needed.
         /// </summary>
         /// <param name="libraryName">The name of the library.</param>
-        public static void InitLibCahe(string libraryName)
+        public static void InitLibCache(string libraryName)
         {
             if (LoadLibrary(libraryName) == IntPtr.Zero)
                 throw new DllNotFoundException("Could not load " + libraryName);

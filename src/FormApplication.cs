@@ -259,10 +259,10 @@ namespace CalvaTro
                     XmlDocument doc = new XmlDocument();
                     doc.Load(filename);
                     // Each //Preload/dll element names one library, which is passed to
-                    // ApiUtils.InitLibCahe in document order.
+                    // ApiUtils.InitLibCache in document order.
                     XmlNodeList dlls = doc.SelectNodes("//Preload/dll");
                     foreach (XmlNode dll in dlls)
-                        ApiUtils.InitLibCahe(dll.InnerText);
+                        ApiUtils.InitLibCache(dll.InnerText);
                 }
             }
             catch (System.Exception ex)
