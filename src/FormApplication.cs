@@ -277,19 +277,18 @@ namespace CalvaTro
 
         private void CreateMainForm()
         {
-            FrmMain tempFrmMain = new FrmMain(frameworkController);
+            FrmMain = new FrmMain(frameworkController);
             // The sizes and the icon must be set before Run; CreateMainForm reads them only once.
-            tempFrmMain.Size = MainFormSize;
+            FrmMain.Size = MainFormSize;
 
-            tempFrmMain.MinimumSize = MinMainFormSize;
+            FrmMain.MinimumSize = MinMainFormSize;
 
-            tempFrmMain.Icon = mainFormIcon;
-            tempFrmMain.Text = productInformation.ShortName;
-            FrmMain = tempFrmMain;
+            FrmMain.Icon = mainFormIcon;
+            FrmMain.Text = productInformation.ShortName;
 
             // CheckForNewerBuilds must be set before Run for the check to take place.
             if (checkForNewerBuilds)
-                tempFrmMain.CheckForNewerBuilds(productInformation);
+                FrmMain.CheckForNewerBuilds(productInformation);
         }
 
         /// <summary>
